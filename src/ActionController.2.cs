@@ -1,12 +1,9 @@
 using System.Windows.Forms;
 
-using Codice.Client.Commands.Differences;
 
 using Codice.CM.Common;
 
 using Codice.Client.Commands;
-using Codice.CM.Common.Mount;
-using Codice.Client.Common.Threading;
 
 namespace OfficeFrontend
 {

@@ -8,9 +8,6 @@ using System.Net.Sockets;
 using System.Windows.Forms;
 
 using Codice.CM.Common;
-using CommonCommands;
-using CommonTypes;
-using CommandsCommon;
 
 /// <summary>
 /// Contains code common to every action

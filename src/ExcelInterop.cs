@@ -21,6 +21,26 @@ namespace OfficeFrontend
 
         bool mbOnClose = false;
 
+        public ExcelInterop(Excel.Application application)
+        {
+            mApplication = application;
+
+            // Workbooks of old revisions are opened, but no differences are shown.
+            mController = new ActionController(this, null);
+            mController.BeforeCheckin += Controller_GenericBeforeAction;
+            mController.BeforeCheckout += Controller_GenericBeforeAction;
+            mController.BeforeAdd += Controller_BeforeAdd;
+            mController.BeforeRefresh += Controller_BeforeRefresh;
+            mController.BeforeUpdate += Controller_BeforeUpdate;
+            mController.AfterUpdate += Controller_AfterUpdate;
+            mController.ChangeReadOnly += mController_ChangeReadOnly;
+
+            mApplication.SheetChange += Application_SheetChange;
+            mApplication.SheetActivate += Application_SheetActivate;
+            mApplication.WorkbookActivate += Application_WorkbookActivate;
+            mApplication.WorkbookDeactivate += mApplication_WorkbookDeactivate;
+        }
+
         //
         //------------Events
         //

@@ -102,6 +102,16 @@ namespace OfficeFrontend
             }
         }
 
+        private void PerformItemAdd(
+            string itemPath,
+            string comment,
+            ArrayList checkedoutElements,
+            IBaseCommands plastic)
+        {
+            // The add leaves the new item checked out: those paths are the ones to check in.
+            checkedoutElements.AddRange(plastic.Add(new string[1] { itemPath }));
+        }
+
         private void PerformItemCheckin(
             string comment,
             ArrayList checkedoutElements,
@@ -237,7 +247,7 @@ namespace OfficeFrontend
                 checkinParams.paths = new string[1] { m_ItemPath };
                 checkinParams.comment = comment;
                 checkinParams.time = DateTime.MinValue;
-                checkinParams.flags = CheckInFlags.Recurse | CheckInFlags.KeepItemsCheckedOut;
+                checkinParams.flags = CheckInFlags.Recurse;
 
                 CheckInResult checkinResult = plastic.CheckIn(
                     checkinParams, "", "");
@@ -299,6 +309,48 @@ namespace OfficeFrontend
                     return (updateResult.Count == 0);
 
                 return false;
+            }
+            finally
+            {
+                CmCallContext.Clean();
+            }
+        }
+
+        /// <summary>
+        /// The revisions of the item, oldest first, and its checked-out revision when it has one.
+        /// </summary>
+        public IList History()
+        {
+            try
+            {
+                if (!PreCheck())
+                    return null;
+
+                if (!this.Initialized())
+                    return null;
+
+                IBaseCommands plastic = this.GetBaseCommands();
+
+                ArrayList history = new ArrayList();
+
+                foreach (RevisionInfo revision in plastic.GetHistory(m_ItemPath))
+                {
+                    // The checked-out revision has no number and no changeset yet: History shows
+                    // CO and an empty changeset.
+                    history.Add(new History(
+                        m_ItemPath,
+                        revision.BranchName,
+                        revision.CheckedOut ? -1 : revision.Changeset,
+                        revision.CheckedOut ? -1 : revision.RevisionNumber,
+                        string.Empty,
+                        revision.Comment,
+                        revision.Owner,
+                        revision.Date));
+                }
+
+                history.Sort(new HistoryDateComparer());
+
+                return history;
             }
             finally
             {

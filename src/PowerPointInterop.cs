@@ -17,6 +17,27 @@ namespace OfficeFrontend
     /// </summary>
     public class PowerPointInterop : IOpenRevisionsProvider
     {
+        public PowerPointInterop(PowerPoint.Application application)
+        {
+            mApplication = application;
+
+            // Presentations of old revisions are opened, but no differences are shown.
+            mController = new ActionController(this, null);
+            mController.BeforeCheckin += Controller_GenericBeforeAction;
+            mController.BeforeCheckout += Controller_GenericBeforeAction;
+            mController.BeforeAdd += Controller_BeforeAdd;
+            mController.BeforeRefresh += Controller_BeforeRefresh;
+            mController.BeforeUpdate += Controller_BeforeUpdate;
+            mController.AfterUpdate += Controller_AfterUpdate;
+            mController.ChangeReadOnly += mController_ChangeReadOnly;
+
+            mApplication.WindowSelectionChange += Application_WindowSelectionChange;
+            mApplication.AfterNewPresentation += Application_AfterNewPresentation;
+            mApplication.PresentationOpen += Application_PresentationOpen;
+            mApplication.WindowActivate += mApplication_WindowActivate;
+            mApplication.WindowDeactivate += mApplication_WindowDeactivate;
+        }
+
         public ActionController ActionController
         {
             get { return mController; }

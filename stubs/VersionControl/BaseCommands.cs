@@ -129,7 +129,7 @@ namespace Codice.Client.BaseCommands
                 Changeset = changeset,
                 Comment = checkinParams.comment,
                 Owner = Environment.UserName,
-                Date = checkinParams.time == DateTime.MinValue ? DateTime.Now : checkinParams.time
+                Date = DateTime.Now
             };
             wk.AddRevision(rev, path);
 

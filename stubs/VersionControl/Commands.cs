@@ -33,7 +33,7 @@ namespace Codice.Client.Commands.CheckIn
     {
         public string[] paths;
         public string comment;
-        // DateTime.MinValue stands for the time of the check-in.
+        // The stand-in dates each revision at its check-in, whatever this says.
         public DateTime time;
         public CheckInFlags flags;
     }

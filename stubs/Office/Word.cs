@@ -103,8 +103,8 @@ namespace Microsoft.Office.Interop.Word
         public void Compare2002(string Name, ref object AuthorName, ref object CompareTarget,
             ref object DetectFormatChanges, ref object IgnoreAllComparisonWarnings, ref object AddToRecentFiles)
         {
-            string[] mine = Text.Split('\n');
-            string[] theirs = File.ReadAllText(Name).Split('\n');
+            string[] mine = Text.TrimEnd('\n').Split('\n');
+            string[] theirs = File.ReadAllText(Name).TrimEnd('\n').Split('\n');
             StringBuilder differences = new StringBuilder();
 
             for (int i = 0; i < Math.Max(mine.Length, theirs.Length); i++)

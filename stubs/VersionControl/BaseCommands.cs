@@ -203,15 +203,18 @@ namespace Codice.Client.BaseCommands
             string item = wk.ItemOf(path);
             List<RevisionInfo> history = wk.ReadRevisions().Where(r => r.Item == item).ToList();
 
+            // The checked-out revision has no number of its own yet: it carries those of the
+            // revision it was checked out from.
             Workspace.Loaded current;
             if (wk.ReadLoaded().TryGetValue(item, out current) && current.CheckedOut)
             {
+                RevisionInfo from = history.FirstOrDefault(r => r.RevisionNumber == current.Revision);
                 history.Add(new RevisionInfo
                 {
                     CheckedOut = true,
                     BranchName = Workspace.BRANCH,
-                    RevisionNumber = -1,
-                    Changeset = -1,
+                    RevisionNumber = current.Revision,
+                    Changeset = from == null ? 0 : from.Changeset,
                     Comment = "",
                     Owner = Environment.UserName,
                     Date = current.CheckoutDate

@@ -41,7 +41,7 @@ namespace Codice.CM.Common
     }
 
     /// <summary>
-    /// One revision of an item; the checked-out one has no number and no changeset yet (-1).
+    /// One revision of an item, or its checked-out revision.
     /// </summary>
     public class RevisionInfo
     {

@@ -182,7 +182,7 @@ namespace OfficeFrontend
                 try
                 {
                     // Errors from this automatic refresh are not shown in a message box. Messages
-                    // are re-enabled only when the worker completes.
+                    // are re-enabled when the worker completes, or below when it does not start.
                     DisableMessages();
 
                     // Returns as soon as the worker starts, so this catch sees only exceptions
@@ -193,6 +193,7 @@ namespace OfficeFrontend
                 catch (System.Exception ex)
                 {
                     HandleException(ex);
+                    EnableMessages();
                 }
             }
         }
@@ -401,15 +402,16 @@ namespace OfficeFrontend
 
         public string GetComment()
         {
-            CommentsForm comments = new CommentsForm();
+            using (CommentsForm comments = new CommentsForm())
+            {
+                DialogResult result = comments.ShowDialog();
 
-            DialogResult result = comments.ShowDialog();
+                // Cancel yields null. OK with untouched text yields an empty string.
+                if (result == DialogResult.Cancel)
+                    return null;
 
-            // Cancel yields null. OK with untouched text yields an empty string.
-            if (result == DialogResult.Cancel)
-                return null;
-
-            return comments.Comment;
+                return comments.Comment;
+            }
         }
         
 

@@ -150,9 +150,9 @@ namespace OfficeFrontend
                     missing,
                     missing);
 
-                // Cancelling Save As returns with nothing saved.
+                // Cancelling Save As cancels the add, with nothing saved.
                 if (!bRes)
-                    return;
+                    throw new CmException("OPERATION_CANCELED");
             }
 
             // Save As may have changed the name and path, so the controller is repointed before

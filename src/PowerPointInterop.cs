@@ -116,9 +116,9 @@ namespace OfficeFrontend
 
                 int result = saveDialog.Show();
 
-                // if the user cancelled the save operation, exit
+                // if the user cancelled the save operation, cancel the add
                 if (result == 0)
-                    return;
+                    throw new CmException("OPERATION_CANCELED");
 
                 // save the presentation and set the filename, for cleanliness
                 saveDialog.Execute();

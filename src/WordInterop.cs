@@ -59,9 +59,8 @@ namespace OfficeFrontend
         {
           //The user did not save the file
           if (ex.ErrorCode == -2146824090)
-            return;
-          // Any other COM failure is rethrown; only the user declining the save ends the add
-          // quietly.
+            throw new Codice.CM.Common.CmException("OPERATION_CANCELED");
+          // Any other COM failure is rethrown; the user declining the save cancels the add.
           throw;
         }
       }

@@ -30,13 +30,32 @@ namespace OfficeFrontend.Tests
             controller.RefreshStatusAction();
             AssertState(controller, "STATUS_PRIVATE", "add refresh");
             Answers.Enqueue("OK");
+            Answers.Enqueue("OK");
 
             controller.AddAction();
 
-            AssertShown("SAVE_FOR_ADD");
+            AssertShown("SAVE_FOR_ADD", "Save as " + Path.Combine(Workspace, "Document1"));
             Assert.Equal("first\n", File.ReadAllText(Path.Combine(Workspace, "Document1.docx")));
             AssertState(controller, "STATUS_CO", "checkin history refresh");
             Assert.Equal(new[] { "/main#1", "/main#CO" }, ShortSpecs(controller.HistoryAction()));
+        }
+
+        [Fact]
+        public void DecliningToSaveANewDocumentCancelsTheAddAndLeavesTheFormerDocumentPrivate()
+        {
+            ActionController controller = StartWord();
+            OpenWord(NewFile("former.docx", "a"));
+            controller.RefreshStatusAction();
+            WaitForRefreshes();
+            word.Documents.Add().TypeText("new");
+            Answers.Enqueue("OK");
+            Answers.Enqueue("Cancel");
+            Answers.Enqueue("OK");
+
+            controller.AddAction();
+
+            AssertShown("SAVE_FOR_ADD", "Save as", "OPERATION_CANCELED");
+            AssertState(controller, "STATUS_PRIVATE", "refresh");
         }
 
         [Fact]

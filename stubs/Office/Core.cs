@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
 
 namespace Microsoft.Office.Core
 {
@@ -19,7 +21,7 @@ namespace Microsoft.Office.Core
     }
 
     /// <summary>
-    /// The Save As dialog, answered as a person who accepts the proposed name would: no window.
+    /// The Save As dialog: a window proposing InitialFileName, which a person accepts or declines.
     /// </summary>
     public class FileDialog
     {
@@ -32,10 +34,10 @@ namespace Microsoft.Office.Core
 
         public string InitialFileName { get; set; }
 
-        // -1: the person pressed the dialog's action button.
+        // -1: the person pressed the dialog's action button; 0: the person cancelled.
         public int Show()
         {
-            return -1;
+            return StandInApplication.SaveAsAccepted(InitialFileName) ? -1 : 0;
         }
 
         public void Execute()
@@ -94,9 +96,12 @@ namespace Microsoft.Office.Core
 
         public void Save()
         {
-            // Never saved: Save As, accepting the proposed name in the current folder.
+            // Never saved: Save As, proposing the name in the current folder. Word reports a
+            // declined Save As with this error code.
             if (Path == string.Empty)
             {
+                if (!StandInApplication.SaveAsAccepted(Name))
+                    throw new COMException("Command failed", -2146824090);
                 SaveAs(Name);
                 return;
             }
@@ -150,6 +155,13 @@ namespace Microsoft.Office.Core
         {
             mNewName = newName;
             Extension = extension;
+        }
+
+        // The Save As window: a person accepts the proposed name with OK or declines with Cancel.
+        internal static bool SaveAsAccepted(string fileName)
+        {
+            return MessageBox.Show("Save as " + System.IO.Path.GetFullPath(fileName) + "?", "Save As",
+                MessageBoxButtons.OKCancel) == DialogResult.OK;
         }
 
         internal string NextNewName()

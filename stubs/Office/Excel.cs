@@ -138,7 +138,8 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>
-    /// The Save As dialog, answered as a person who accepts the proposed name would: no window.
+    /// The Save As dialog: a window proposing the workbook's name in the current folder, which a
+    /// person accepts or declines.
     /// </summary>
     public class Dialog
     {
@@ -155,7 +156,10 @@ namespace Microsoft.Office.Interop.Excel
             object Arg21, object Arg22, object Arg23, object Arg24, object Arg25, object Arg26, object Arg27,
             object Arg28, object Arg29, object Arg30)
         {
-            mApplication.ActiveWorkbook.Save();
+            Workbook workbook = mApplication.ActiveWorkbook;
+            if (!StandInApplication.SaveAsAccepted(workbook.Name))
+                return false;
+            workbook.SaveAs(workbook.Name);
             return true;
         }
     }

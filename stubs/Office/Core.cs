@@ -100,14 +100,22 @@ namespace Microsoft.Office.Core
             // declined Save As with this error code.
             if (Path == string.Empty)
             {
-                if (!StandInApplication.SaveAsAccepted(Name))
+                if (!SaveAsProposed())
                     throw new COMException("Command failed", -2146824090);
-                SaveAs(Name);
                 return;
             }
             if (IsReadOnly)
                 throw new IOException(FullName + " is open read-only");
             Write();
+        }
+
+        // Save As under the document's name in the current folder, if a person accepts it.
+        internal bool SaveAsProposed()
+        {
+            if (!StandInApplication.SaveAsAccepted(Name))
+                return false;
+            SaveAs(Name);
+            return true;
         }
 
         internal void SaveAs(string fileName)

@@ -156,11 +156,7 @@ namespace Microsoft.Office.Interop.Excel
             object Arg21, object Arg22, object Arg23, object Arg24, object Arg25, object Arg26, object Arg27,
             object Arg28, object Arg29, object Arg30)
         {
-            Workbook workbook = mApplication.ActiveWorkbook;
-            if (!StandInApplication.SaveAsAccepted(workbook.Name))
-                return false;
-            workbook.SaveAs(workbook.Name);
-            return true;
+            return mApplication.ActiveWorkbook.SaveAsProposed();
         }
     }
 }

@@ -149,18 +149,15 @@ namespace OfficeFrontend
 
     Microsoft.Office.Interop.Word.Document OpenDocument(string fileFullName, bool bOpenAsReadOnly)
     {
-      object oEndOfDoc = fileFullName;
+      object fileName = fileFullName;
       object readOnly = bOpenAsReadOnly;
 
       // The three leading arguments are the file name, a conversion prompt and the read-only flag;
       // the rest stay at Word's defaults.
-      Microsoft.Office.Interop.Word.Document aDoc =
-        mApplication.Documents.Open(ref oEndOfDoc, ref missing, ref readOnly, ref missing,
-                                    ref missing, ref missing, ref missing, ref missing,
-                                    ref missing, ref missing, ref missing, ref missing,
-                                    ref missing, ref missing, ref missing, ref missing);
-
-      return aDoc;
+      return mApplication.Documents.Open(ref fileName, ref missing, ref readOnly, ref missing,
+                                         ref missing, ref missing, ref missing, ref missing,
+                                         ref missing, ref missing, ref missing, ref missing,
+                                         ref missing, ref missing, ref missing, ref missing);
     }
 
     public void UpdateItemName(Microsoft.Office.Interop.Word.Document doc)

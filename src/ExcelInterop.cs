@@ -106,10 +106,10 @@ namespace OfficeFrontend
 
         private void Controller_BeforeAdd(object sender, EventArgs e)
         {
-            Excel.Workbook mWorkbook = mApplication.ActiveWorkbook;
+            Excel.Workbook workbook = mApplication.ActiveWorkbook;
 
             //check
-            if (mWorkbook.Path == string.Empty)
+            if (workbook.Path == string.Empty)
             {
                 MessageBox.Show(
                     Localization.GetString("SAVE_FOR_ADD"),
@@ -157,33 +157,33 @@ namespace OfficeFrontend
 
             // Save As may have changed the name and path, so the controller is repointed before
             // the add.
-            UpdateItemName(mWorkbook);
+            UpdateItemName(workbook);
 
             //workaround for saving workbook when added.
-            if (!mWorkbook.Saved)
-                mWorkbook.Save();
+            if (!workbook.Saved)
+                workbook.Save();
             //--- end of workaround.
         }
 
         private void Controller_GenericBeforeAction(object sender, EventArgs e)
         {
-            Excel.Workbook mWorkbook = mApplication.ActiveWorkbook;
+            Excel.Workbook workbook = mApplication.ActiveWorkbook;
 
-            UpdateItemName(mWorkbook);
+            UpdateItemName(workbook);
 
             //workaround for saving workbook when added.
-            if (!mWorkbook.Saved)
-                mWorkbook.Save();
+            if (!workbook.Saved)
+                workbook.Save();
             //--- end of workaround.
         }
 
 
         public void mController_ChangeReadOnly(object sender, AfterOperationEventArgs e)
         {
-            Excel.Workbook mWorkbook = mApplication.ActiveWorkbook;
+            Excel.Workbook workbook = mApplication.ActiveWorkbook;
 
             //The file is read-only. This does not occur when checking out.
-            CloseWorkbook(mWorkbook);
+            CloseWorkbook(workbook);
 
             try
             {
@@ -200,13 +200,13 @@ namespace OfficeFrontend
 
         private void Controller_BeforeUpdate(object sender, EventArgs e)
         {
-            Excel.Workbook mWorkbook = mApplication.ActiveWorkbook;
+            Excel.Workbook workbook = mApplication.ActiveWorkbook;
 
-            UpdateItemName(mWorkbook);
+            UpdateItemName(workbook);
 
             // The workbook is closed so the file can be updated. Controller_AfterUpdate reopens
             // it.
-            CloseWorkbook(mWorkbook);
+            CloseWorkbook(workbook);
         }
 
         private void Controller_AfterUpdate(object sender, AfterOperationEventArgs e)
@@ -237,7 +237,7 @@ namespace OfficeFrontend
 
         Excel.Workbook OpenWorkBook(string fullPath, bool bOpenAsReadOnly)
         {
-            Excel.Workbook wb = mApplication.Workbooks.Open(
+            return mApplication.Workbooks.Open(
                 fullPath,
                 missing,
                 bOpenAsReadOnly,
@@ -253,8 +253,6 @@ namespace OfficeFrontend
                 missing,
                 missing,
                 missing);
-
-            return wb;
         }
 
         void CloseWorkbook(Excel.Workbook wb)

@@ -254,11 +254,7 @@ namespace OfficeFrontend
         {
             // A missing file counts as not read-only.
             if (File.Exists(itemFullPath))
-            {
-                bool bState =
-                    ((File.GetAttributes(itemFullPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly);
-                return bState;
-            }
+                return (File.GetAttributes(itemFullPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
 
             return false;
         }
